@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.IO;
+using System.Text;
 using System.Windows.Forms;
 using	System.Data.Sql;
 using	System.Data.SqlClient;
@@ -285,22 +287,65 @@ namespace combine {
 			}
 		}
 		
-		private void button1_Click_1(object sender, EventArgs e) {
+		private void combineButton_Click(object sender, EventArgs e) {
 				
 		MessageBox.Show (this , "Start!!");
+			combineButton.Enabled = false;
+			source1SelectButton.Enabled = false;
+			source2SelectButton.Enabled = false;
+			outputFplderSelectButton.Enabled = false;
+			cancelButton.Text = "Cancel";
 			// RunWorkerAsync throws InvalidOperationException if the worker is already busy.
-			backgroundWorker1.RunWorkerAsync();
+			// The worker thread gets the paths as its argument, so it touches no control.
+			backgroundWorker1.RunWorkerAsync(new string[] { source1SelectPath.Text, source2SelectPath.Text, outputFolderPath.Text });
 		}
 		
 		
 		//ここからバックグラウンド処理
 			
+		private void runProgress(object sender, DoWorkEventArgs e) {
+			// Source 1 is copied first, so a file that both sources hold ends as Source 2's copy.
+			BackgroundWorker worker = (BackgroundWorker)sender;
+			string[] paths = (string[])e.Argument;
+			string[][] files = { Directory.GetFiles(paths[0], "*", SearchOption.AllDirectories), Directory.GetFiles(paths[1], "*", SearchOption.AllDirectories) };
+			int all = files[0].Length + files[1].Length;
+			int done = 0;
+			StringBuilder log = new StringBuilder();
+			Directory.CreateDirectory(paths[2]);
+			for(int i = 0; i < files.Length; i++) {
+				foreach(string file in files[i]) {
+					if(worker.CancellationPending) {
+						worker.ReportProgress(done * 100 / all, log.ToString());
+						e.Cancel = true;
+						return;
+					}
+					string relative = file.Substring(paths[i].Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+					string output = Path.Combine(paths[2], relative);
+					Directory.CreateDirectory(Path.GetDirectoryName(output));
+					File.Copy(file, output, true);
+					done++;
+					log.AppendLine("Source " + (i + 1) + ": " + relative);
+					// Appending to the log box is slower than copying a small file, so a report per file
+					// would pile up on the UI thread and a click on Cancel would wait behind them. The
+					// lines gather here until the last report is shown.
+					if(logShown || done == all) {
+						logShown = false;
+						worker.ReportProgress(done * 100 / all, log.ToString());
+						log.Clear();
+					}
+				}
+			}
+			e.Result = done;
+		}
+		
 		private void bgWorker_ProgressChanged(object sender, ProgressChangedEventArgs e){
 			// ProgressChanged runs on the UI thread. The value must stay within the bar's default
 			// range of 0 to 100, or setting it throws. For example, 42 shows as "42%".
 			progressBar.Value = e.ProgressPercentage;
 			int PV = progressBar.Value;
 			numLabel.Text = PV.ToString("D")+"%";
+			progressText.AppendText((string)e.UserState);
+			logShown = true;
 		}
 		
 		
@@ -311,6 +356,14 @@ namespace combine {
 			source1SelectButton.Enabled = true;
 			source2SelectButton.Enabled = true;
 			outputFplderSelectButton.Enabled = true;
+			cancelButton.Text = "Close";
+			if(e.Error != null) {
+				progressText.AppendText(e.Error.Message + Environment.NewLine);
+			} else if(e.Cancelled) {
+				progressText.AppendText("Canceled" + Environment.NewLine);
+			} else {
+				progressText.AppendText(e.Result + " files combined" + Environment.NewLine);
+			}
 		}
 
 		protected override void Dispose(bool disposing) {
@@ -349,6 +402,7 @@ namespace combine {
 		private System.Windows.Forms.Label prigressLabel;
 		private System.Windows.Forms.Label numLabel;
 		private System.ComponentModel.BackgroundWorker backgroundWorker1;
+		private volatile bool logShown = true;		//set when the last progress report is shown
 		private System.Windows.Forms.Label srcSelectLabel2;
 		private System.Windows.Forms.Label srcSelectLabel1;
 		private System.Windows.Forms.Label outputLabel;
