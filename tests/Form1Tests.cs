@@ -34,15 +34,14 @@ namespace combine {
 			Call(handler, form, EventArgs.Empty);
 		}
 
-		// The next modal dialog that opens, a MessageBox or the FolderBrowserDialog, is answered with result.
-		static void Answer(DialogResult result) {
+		// From the message loop that runs next, the first open form that fits gets the action, once.
+		static void WhenOpen(Func<Form, bool> fits, Action<Form> action) {
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
 			timer.Tick += (sender, e) => {
-				foreach(Form dialog in Application.OpenForms) {
-					if(!(dialog is Form1)) {
+				foreach(Form open in Application.OpenForms) {
+					if(fits(open)) {
 						timer.Dispose();
-						dialog.DialogResult = result;
-						dialog.Close();
+						action(open);
 						return;
 					}
 				}
@@ -50,11 +49,18 @@ namespace combine {
 			timer.Start();
 		}
 
-		string MakeFile(string relative, string content) {
+		// The next modal dialog that opens, a MessageBox or the FolderBrowserDialog, is answered with result.
+		static void Answer(DialogResult result) {
+			WhenOpen(open => !(open is Form1), dialog => {
+				dialog.DialogResult = result;
+				dialog.Close();
+			});
+		}
+
+		void MakeFile(string relative, string content) {
 			string path = Path.Combine(root, relative);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			File.WriteAllText(path, content);
-			return path;
 		}
 
 		// Clicks Combine as the user does, answers "Start!!" and pumps messages until the run has ended,
@@ -86,18 +92,10 @@ namespace combine {
 		[Fact]
 		public void StartOpensTheWindow() {
 			string title = null;
-			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
-			timer.Tick += (sender, e) => {
-				foreach(Form open in Application.OpenForms) {
-					if(open != form && open.Visible) {
-						timer.Dispose();
-						title = open.Text;
-						open.Close();
-						return;
-					}
-				}
-			};
-			timer.Start();
+			WhenOpen(open => open != form && open.Visible, window => {
+				title = window.Text;
+				window.Close();
+			});
 			typeof(Form1).Assembly.GetType("combine.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
 			Assert.Equal("Combine extracted data", title);
 		}
