@@ -321,8 +321,14 @@ namespace combine {
 					}
 					string relative = file.Substring(paths[i].Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 					string output = Path.Combine(paths[2], relative);
-					Directory.CreateDirectory(Path.GetDirectoryName(output));
-					File.Copy(file, output, true);
+					try {
+						Directory.CreateDirectory(Path.GetDirectoryName(output));
+						File.Copy(file, output, true);
+					} catch {
+						// The files copied before the failure still get their lines in the log.
+						worker.ReportProgress(done * 100 / all, log.ToString());
+						throw;
+					}
 					done++;
 					log.AppendLine("Source " + (i + 1) + ": " + relative);
 					// Appending to the log box is slower than copying a small file, so a report per file

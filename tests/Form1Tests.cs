@@ -151,6 +151,18 @@ namespace combine {
 			Assert.Contains(message, Get<TextBox>("progressText").Text);
 			Assert.False(Directory.Exists(output));
 			AssertIdle();
+
+			// Source 2's folder x can't be made where Source 1's file x was copied. No form shows the
+			// first line here, so the lines after it are still waiting when the copy fails.
+			MakeFile("s1/a.txt", "a");
+			MakeFile("s1/x", "x");
+			MakeFile("s2/x/y.txt", "y");
+			string log = "";
+			BackgroundWorker worker = new BackgroundWorker { WorkerReportsProgress = true };
+			worker.ProgressChanged += (sender, e) => log += e.UserState;
+			Assert.ThrowsAny<Exception>(() => Call("runProgress", worker, new DoWorkEventArgs(new[] { Path.Combine(root, "s1"), Path.Combine(root, "s2"), output })));
+			Assert.Contains("Source 1: a.txt", log);
+			Assert.Contains("Source 1: x", log);
 		}
 
 		[Fact]
