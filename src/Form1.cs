@@ -105,7 +105,7 @@ namespace combine {
 			this.source1SelectButton.TabIndex = 0;
 			this.source1SelectButton.Text = "Select";
 			this.source1SelectButton.UseVisualStyleBackColor = true;
-			this.source1SelectButton.Click += new System.EventHandler(this.button1_Click);
+			this.source1SelectButton.Click += new System.EventHandler(this.source1SelectButton_Click);
 			// 
 			// cancelButton
 			// 
@@ -232,7 +232,7 @@ namespace combine {
 		}
 		
 		
-		private void button1_Click(object sender, EventArgs e){	//source1 OPEN BUTTON
+		private void source1SelectButton_Click(object sender, EventArgs e){	//source1 OPEN BUTTON
 			// All three pickers share one dialog, so it opens on the folder chosen last.
 			if(folderBrowserDialog.ShowDialog() == DialogResult.OK) {
 					source1SelectPath.Text = folderBrowserDialog.SelectedPath;

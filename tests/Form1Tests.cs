@@ -102,7 +102,7 @@ namespace combine {
 
 		[Fact]
 		public void SelectFillsOnlyItsOwnBox() {
-			string[,] cases = { { "button1_Click", "source1SelectPath" }, { "source2SelectButton_Click", "source2SelectPath" }, { "outputFplderSelectButton_Click", "outputFolderPath" } };
+			string[,] cases = { { "source1SelectButton_Click", "source1SelectPath" }, { "source2SelectButton_Click", "source2SelectPath" }, { "outputFplderSelectButton_Click", "outputFolderPath" } };
 			FolderBrowserDialog dialog = Get<FolderBrowserDialog>("folderBrowserDialog");
 			for(int i = 0; i < cases.GetLength(0); i++) {
 				string folder = Path.Combine(root, "chosen" + i);
