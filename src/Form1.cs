@@ -348,8 +348,7 @@ namespace combine {
 			// ProgressChanged runs on the UI thread. The value must stay within the bar's default
 			// range of 0 to 100, or setting it throws. For example, 42 shows as "42%".
 			progressBar.Value = e.ProgressPercentage;
-			int PV = progressBar.Value;
-			numLabel.Text = PV.ToString("D")+"%";
+			numLabel.Text = progressBar.Value.ToString("D")+"%";
 			progressText.AppendText((string)e.UserState);
 			logShown = true;
 		}
